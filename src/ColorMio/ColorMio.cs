@@ -299,12 +299,12 @@ public class ColorMio : Mod
 
         foreach (string c in colors)
         {
-            tints[c] =  modPage.RegisterNumber($"{c}_{id}", $"{title} ({c})", 0, 255, 1, initialValue,
+            collection[c] =  modPage.RegisterNumber($"{c}_{id}", $"{title} ({c})", 0, 255, 1, initialValue,
             string.Format(description, c), "{0}");
-            tints[c].Changed += (value) => changed(value, c);
+            collection[c].Changed += (value) => changed(value, c);
             // Invoking the callback at once copies the stored slider values into the fields.
             // Otherwise they would start at zero.
-            changed(tints[c].Value, c);
+            changed(collection[c].Value, c);
         }
     }
 
