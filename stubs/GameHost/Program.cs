@@ -41,8 +41,7 @@ while (Console.ReadLine() is string line)
         case ["render"]:
             unsafe
             {
-                Shader.Tentacle_consts* target = &consts;
-                On_renderer.render_tentacle_2.Invoke(0, null, new(), new(), null, null, null, target);
+                On_renderer.render_tentacle_2.Invoke(0, null, new(), new(), null, null, null, &consts);
             }
             Console.WriteLine(FormattableString.Invariant($"tint {consts.tint.x:0.###} {consts.tint.y:0.###} {consts.tint.z:0.###}"));
             break;
