@@ -157,13 +157,13 @@ public class ColorMio : Mod
 		};
     }
 
-    private static Vec_float_3 Gradient_Point_as_Vec(GradientPoint gradient)
+    private static Vec_float_3 Gradient_Point_as_Vec(GradientPoint point)
     {
         return new Vec_float_3() {
             Base = new _vec_storage_float_3() {
-                x = gradient.r,
-                y = gradient.g,
-                z = gradient.b
+                x = point.r,
+                y = point.g,
+                z = point.b
             }
         };
     }
