@@ -32,10 +32,10 @@ public class ColorMio : Mod
     private static ChoiceOption gradientOption;
     private Dictionary<string, GradientPoint[]> gradientConfig = new();
     private List<string> gradientChoices = ["none", "rainbow"];
+    private readonly Vec_float_3 zeroVect = new Vec_float_3() { Base = new _vec_storage_float_3() { x = 0, y = 0, z = 0 } };
     /// <summary>
     /// origColor is the divisor for the tint, so none of its channels may be zero.
     /// </summary>
-    private readonly Vec_float_3 zeroVect = new Vec_float_3() { Base = new _vec_storage_float_3() { x = 0, y = 0, z = 0 } };
     // for intensity calculation, fresh make it easier to remember (240, 212, 128) / (255, 255, 255) = (0.9411765, 0.83137256, 0.5019608)
     private readonly Vec_float_3 origColor = new Vec_float_3() { Base = new _vec_storage_float_3() { x = 0.9411765f, y = 0.83137256f, z = 0.5019608f } };
 
